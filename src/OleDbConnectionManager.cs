@@ -1,0 +1,105 @@
+using System;
+using System.Data;
+using System.Data.OleDb;
+
+namespace DralaLin.Data
+{
+	/// <summary>
+	/// Connection manager for OLE DB providers, including Access through AccessDbString.
+	/// </summary>
+	public class OleDbConnectionManager : AbstractConnectionManager
+	{
+		#region Constructors...
+		public OleDbConnectionManager(string database)
+		{
+			ConnectionString = new AccessDbString(database);
+			// The connection is created but not opened here; opening is left to CheckConnection.
+			Connection = new System.Data.OleDb.OleDbConnection(ConnectionString.ToString());
+		}
+
+		public OleDbConnectionManager(IDbString dbs)
+		{
+			ConnectionString = dbs;
+			Connection = new System.Data.OleDb.OleDbConnection(ConnectionString.ToString());
+		}
+
+		#endregion
+
+		#region IConnectionManager Members
+
+		public override int ExecuteNonQuery(string sql, CommandType type)
+		{
+			// Any reader still open is closed first, since the connection cannot run a new command
+			// while one is active.
+			this.KillReader();
+			this.CheckConnection();
+
+			if (Command == null) Command = Connection.CreateCommand();
+			// Joins the shared command to the current transaction so the statement runs inside it.
+			if (Transaction != null) Command.Transaction = Transaction;
+			int res = 0;
+			Command.CommandText = sql;
+			Command.CommandType = type;
+			res = Command.ExecuteNonQuery();
+			return res;
+		}
+
+		protected override IDataAdapter GetAdapter(string sql, IDbConnection dbcon)
+		{
+			return new OleDbDataAdapter(sql, (OleDbConnection)dbcon);
+		}
+
+		public override void AddParameter(string name, object val)
+		{
+			if (Command == null) Command = Connection.CreateCommand();
+			// A null value is sent as DBNull so the provider receives a SQL NULL.
+			if (val == null) val = System.DBNull.Value;
+			Command.Parameters.Add(new OleDbParameter(name,val));
+		}
+
+
+		public override void AddOutputParameter(string name, System.Data.SqlDbType type)
+		{
+			if (Command == null) Command = Connection.CreateCommand();
+			// The SqlDbType is passed as the parameter's value, not as its type.
+			OleDbParameter  param = new OleDbParameter(name,(object)type);
+			param.Direction = System.Data.ParameterDirection.ReturnValue;
+			Command.Parameters.Add(param);
+		}
+
+		public override void ResetCommand()
+		{
+			Command = Connection.CreateCommand();
+		}
+
+		public override IDataReader ExecuteReader(string sql, CommandType type)
+		{
+			this.KillReader();
+			this.CheckConnection();
+
+			if (Command == null) Command = Connection.CreateCommand();
+			if (Transaction != null) Command.Transaction = Transaction;
+			Command.CommandText = sql;
+			Command.CommandType = type;
+			Reader = Command.ExecuteReader();
+			return Reader;
+		}
+
+		/// <summary>
+		/// Returns an empty table named after the argument; no schema is read for OLE DB.
+		/// </summary>
+		public override DataTable FillSchema(string table)
+		{
+			DataTable dt = new DataTable(table);
+			return dt;
+		}
+
+		public override object Clone()
+		{
+			// The clone shares the connection string but has its own new connection.
+			return new OleDbConnectionManager(ConnectionString);
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,248 @@
+using System;
+using System.IO;
+using System.Data;
+
+namespace DralaLin.Data.Script
+{
+	public class SqlProcedureScriptor : AbstractDataScriptor, IDbProcedureScriptor, IDataScriptor
+	{
+		private DataSet data;
+		
+		private event ProgressHandler OnProgressEvent;
+		/// <summary>
+		/// Hides the base event. Handlers attached through an AbstractDataScriptor reference land
+		/// on the base delegate and never receive progress from this class.
+		/// </summary>
+		public new event ProgressHandler OnProgress
+		{
+			add
+			{
+				lock(this)
+				{
+					this.OnProgressEvent += value;
+				}
+			}
+			remove
+			{
+				lock(this)
+				{
+					this.OnProgressEvent -= value;
+				}
+			}
+		}
+		
+		public SqlProcedureScriptor(DataSet data)
+		{
+			this.data = data;
+		}
+
+		/// <summary>
+		/// Writes all insert procedures first, then all update procedures. Progress therefore runs
+		/// from 1 to N twice.
+		/// </summary>
+		public override void Script(System.IO.TextWriter writer)
+		{
+			this.ScriptAdd(writer);
+			writer.WriteLine();
+			this.ScriptUpd(writer);
+		}
+		
+		/// <summary>
+		/// Writes an insert procedure per table. Primary key columns are left out of the
+		/// parameters, the column list and the values, on the assumption that the database
+		/// generates them.
+		/// </summary>
+		protected void ScriptAdd(TextWriter writer)
+		{
+			int count = 0;
+			bool add;
+			bool comma;
+			string type;
+			foreach(DataTable dt in this.data.Tables)
+			{
+				writer.WriteLine("create procedure sp" + dt.TableName + "Add");
+
+				add = true;
+				foreach(DataColumn dc in dt.Columns)
+				{
+					// Here comma marks a primary key column to skip; it does not mean a separator
+					// is needed.
+					comma = false;
+					foreach(DataColumn pk in dt.PrimaryKey)
+					{
+						if(dc.ColumnName.Equals(pk.ColumnName))
+						{
+							comma = true;
+							break;
+						}
+					}
+					if(!comma)
+					{
+						if(!add)
+						{
+							writer.WriteLine(", ");
+						}
+						type = SqlDbTypeConverter.GetDbDataType(dc);
+						if(type.Equals("varchar"))
+						{
+							// For example, MaxLength 50 gives "varchar (50)". A MaxLength of -1
+							// would give "varchar (-1)".
+							type += " (" + dc.MaxLength + ")";
+						}
+						writer.Write("@{0} {1}", dc.ColumnName, type);
+						add = false;
+					}
+				}
+				writer.WriteLine();
+
+				writer.WriteLine("as");
+
+				writer.Write("\tinsert into ");
+				writer.Write(dt.TableName + " (");
+				add = true;
+				foreach(DataColumn dc in dt.Columns)
+				{
+					comma = false;
+					foreach(DataColumn pk in dt.PrimaryKey)
+					{
+						if(dc.ColumnName.Equals(pk.ColumnName))
+						{
+							comma = true;
+							break;
+						}
+					}
+					if(!comma)
+					{
+						if(!add)
+						{
+							writer.Write(", ");
+						}
+						writer.Write(dc.ColumnName);
+						add = false;
+					}
+				}
+				writer.Write(")");
+				writer.WriteLine();
+
+				writer.Write("\t values (");
+				add = true;
+				foreach(DataColumn dc in dt.Columns)
+				{
+					comma = false;
+					foreach(DataColumn pk in dt.PrimaryKey)
+					{
+						if(dc.ColumnName.Equals(pk.ColumnName))
+						{
+							comma = true;
+							break;
+						}
+					}
+					if(!comma)
+					{
+						if(!add)
+						{
+							writer.Write(", ");
+						}
+						writer.Write("@" + dc.ColumnName);
+						add = false;
+					}
+				}
+				writer.WriteLine(")");
+
+				// Returns the new identity both as a result set and as the return code.
+				writer.WriteLine("\tselect @@IDENTITY as Id");
+				writer.WriteLine("return @@IDENTITY");
+				writer.WriteLine("GO");
+				writer.WriteLine();
+				
+				if(this.OnProgressEvent != null)
+				{
+					this.OnProgressEvent(
+						this, new ProgressArgs(this.data.Tables.Count, ++count)
+						);
+				}
+			}
+		}
+		
+		protected void ScriptUpd(TextWriter writer)
+		{
+			int count = 0;
+			bool add;
+			string type;
+			bool comma;
+			foreach(DataTable dt in this.data.Tables)
+			{
+				// Update needs a key for its where clause, so a table with no key fails the whole
+				// script partway through the output.
+				if(dt.PrimaryKey.Length < 1)
+				{
+					throw new ArgumentException("There must be a primary key on each table.");
+				}
+				
+				writer.WriteLine("create procedure sp" + dt.TableName + "Upd");
+
+				add = true;
+				// Every column, key columns included, becomes a parameter so the key can be
+				// matched in the where clause.
+				foreach(DataColumn dc in dt.Columns)
+				{
+					if(!add)
+					{
+						writer.WriteLine(", ");
+					}
+					type = SqlDbTypeConverter.GetDbDataType(dc);
+					if(type.Equals("varchar"))
+					{
+						type += " (" + dc.MaxLength + ")";
+					}
+					writer.Write("@{0} {1}", dc.ColumnName, type);
+					add = false;
+				}
+				writer.WriteLine();
+
+				writer.WriteLine("as");
+
+				writer.WriteLine("\tupdate {0} set", dt.TableName);
+				add = true;
+				foreach(DataColumn dc in dt.Columns)
+				{
+					comma = false;
+					foreach(DataColumn pk in dt.PrimaryKey)
+					{
+						if(dc.ColumnName.Equals(pk.ColumnName))
+						{
+							comma = true;
+							break;
+						}
+					}
+					if(!comma)
+					{
+						if(!add)
+						{
+							writer.WriteLine(", ");
+						}
+						writer.Write("\t\t{0} = @{1}", dc.ColumnName, dc.ColumnName);
+						add = false;
+					}
+				}
+				writer.WriteLine();
+
+				// Only the first key column is used. For a composite key, the other parameters are
+				// declared but never used to filter.
+				writer.WriteLine("\t\twhere {0} = @{1}", dt.PrimaryKey[0].ColumnName, dt.PrimaryKey[0].ColumnName);
+				// Gives the number of updated rows as a result set and as the return code.
+				writer.WriteLine("\tselect @@ROWCOUNT as Count");
+				writer.WriteLine("return @@ROWCOUNT");
+				writer.WriteLine("GO");
+				writer.WriteLine();
+				
+				if(this.OnProgressEvent != null)
+				{
+					this.OnProgressEvent(
+						this, new ProgressArgs(this.data.Tables.Count, ++count)
+						);
+				}
+			}
+		}
+	}
+}
