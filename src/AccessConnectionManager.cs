@@ -224,10 +224,19 @@ namespace DralaLin.Data
 		/// Equality and hashing call methods on FileName, so a null FileName throws.
 		/// </summary>
 		public string FileName;
+		public string UserId;
+		public string Password;
 		
 		public AccessDbString(string filename)
 		{
 			this.FileName = filename;
+		}
+		
+		public AccessDbString(string filename, string uid, string pwd)
+		{
+			this.FileName = filename;
+			this.UserId = uid;
+			this.Password = pwd;
 		}
 		
 		public override string ToString() 

@@ -24,6 +24,11 @@ namespace DralaLin.Data
 			this.Password = pwd;
 		}
 
+		public static OdbcDbString Parse(string dbs)
+		{
+			return (OdbcDbString)ConnectionStringUtility.ParseConnectionString(dbs);
+		}
+
 		public override string ToString()
 		{
 			// Database is stored and compared but never written into the string, so two values

@@ -8,6 +8,8 @@ namespace DralaLin.Data.Config
 		SQL = 0,
 		MySQL = 1,
 		Access = 2,
-		Oracle = 3
+		Oracle = 3,
+		OleDb = 4,
+		ODBC = 5
 	}
 }

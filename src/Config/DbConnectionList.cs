@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 
-using DralaLin.Xml;
 using DralaLin.Data;
 
 namespace DralaLin.Data.Config
@@ -193,6 +192,36 @@ namespace DralaLin.Data.Config
 			set
 			{
 				this.element_password = value;
+			}
+		}
+		
+		private string element_provider;
+		
+		[XmlElementAttribute("Provider", Type=typeof(string), IsNullable=false)]
+		public string Provider
+		{
+			get
+			{
+				return this.element_provider;
+			}
+			set
+			{
+				this.element_provider = value;
+			}
+		}
+		
+		private string element_driver;
+		
+		[XmlElementAttribute("Driver", Type=typeof(string), IsNullable=false)]
+		public string Driver
+		{
+			get
+			{
+				return this.element_driver;
+			}
+			set
+			{
+				this.element_driver = value;
 			}
 		}
 		

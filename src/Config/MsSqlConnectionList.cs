@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Collections;
 
-using DralaLin.Xml;
 using DralaLin.Data;
 
 namespace DralaLin.Data.Config
@@ -117,7 +116,7 @@ namespace DralaLin.Data.Config
 		
 		private void LoadList(string xml)
 		{
-			IXmlObjectConverter serializer = new XmlSerializationUtility(typeof(DbConnectionList));
+			DbConnectionListSerializer serializer = new DbConnectionListSerializer();
 			// The "as" cast gives null if the root is not a DbConnectionList, and the lines that
 			// follow would then fail.
 			this.config = serializer.Deserialize(xml) as DbConnectionList;
@@ -140,7 +139,7 @@ namespace DralaLin.Data.Config
 				// silently. Looking them up later returns null.
 				if(coninfo != null)
 				{
-					if(coninfo.Type == ConnectionType.Sql)
+					if(coninfo.Type == ConnectionType.SQL)
 					{
 						MsSqlDbString mssqldbstring;
 						// With Trusted set, the password is ignored and the connection string asks

@@ -80,12 +80,12 @@ namespace DralaLin.Data.Config
           if (nc.DatabaseString is AccessDbString)
             return new AccessConnectionManager((AccessDbString)nc.DatabaseString);
           if (nc.DatabaseString is OleDbString)
-            return new OleDbConnectionManager(((OleDbString)nc.DatabaseString));
+            return new OleDbConnectionManager(nc.DatabaseString);
           // Oracle strings are handed to the OLE DB manager.
           if (nc.DatabaseString is OraDbString)
-            return new OleDbConnectionManager(((OraDbString)nc.DatabaseString));
+            return new OleDbConnectionManager(nc.DatabaseString);
           if (nc.DatabaseString is OdbcDbString)
-            return new OdbcConnectionManager(((OdbcDbString)nc.DatabaseString));
+            return new OdbcConnectionManager(nc.DatabaseString);
         }
       }
       return null;
@@ -229,20 +229,80 @@ namespace DralaLin.Data
       return(adapter);
     }
 
-    protected override IDataAdapter GetAdapter(string sql, CommandType type)
+    protected IDataAdapter GetAdapter(string sql, CommandType type)
     {
       ResetCommand(sql, type);
       OdbcDataAdapter adapter = new OdbcDataAdapter((OdbcCommand)Command);
       return(adapter);
     }
 
-    protected internal override IDbDataParameter GetParameter(string name, object val)
+    protected internal IDbDataParameter GetParameter(string name, object val)
     {
       return(new OdbcParameter(name, val));
     }
     #endregion
 
     #region IConnectionManager Members
+
+    public override int ExecuteNonQuery(string sql, CommandType type)
+    {
+      this.KillReader();
+      this.CheckConnection();
+
+      if (Command == null) Command = Connection.CreateCommand();
+      if (Transaction != null) Command.Transaction = Transaction;
+      Command.CommandText = sql;
+      Command.CommandType = type;
+      Command.CommandTimeout = Timeout;
+      return Command.ExecuteNonQuery();
+    }
+
+    public override IDataReader ExecuteReader(string sql, CommandType type)
+    {
+      this.KillReader();
+      this.CheckConnection();
+
+      if (Command == null) Command = Connection.CreateCommand();
+      if (Transaction != null) Command.Transaction = Transaction;
+      Command.CommandText = sql;
+      Command.CommandType = type;
+      Command.CommandTimeout = Timeout;
+      Reader = Command.ExecuteReader();
+      return Reader;
+    }
+
+    public override void AddParameter(string name, object val)
+    {
+      if (Command == null) Command = Connection.CreateCommand();
+      if (val == null) val = System.DBNull.Value;
+      Command.Parameters.Add(GetParameter(name, val));
+    }
+
+    public override void AddOutputParameter(string name, System.Data.SqlDbType type)
+    {
+      if (Command == null) Command = Connection.CreateCommand();
+      IDbDataParameter param = GetParameter(name, System.DBNull.Value);
+      param.Direction = System.Data.ParameterDirection.ReturnValue;
+      Command.Parameters.Add(param);
+    }
+
+    public override void ResetCommand()
+    {
+      Command = Connection.CreateCommand();
+    }
+
+    protected void ResetCommand(string sql)
+    {
+      ResetCommand(sql, CommandType.Text);
+    }
+
+    protected void ResetCommand(string sql, CommandType type)
+    {
+      ResetCommand();
+      Command.CommandText = sql;
+      Command.CommandType = type;
+      Command.CommandTimeout = Timeout;
+    }
 
     /// <summary>
     /// Get the schema for a specific table in the database.
