@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using System.Data.SqlClient;
+using System.Data.OleDb;
 
 namespace DralaLin.Data
 {
@@ -9,7 +9,7 @@ namespace DralaLin.Data
 	/// MySQL databases.
 	/// </summary>
 	/// <remarks>
-	/// Uses the SQL Server .NET data provider with a connection
+	/// Uses the OLE DB .NET data provider with a connection
 	/// string that names MySQLProv as the provider.
 	/// </remarks>
 	public class MySqlConnectionManager : AbstractConnectionManager
@@ -29,8 +29,7 @@ namespace DralaLin.Data
 				"<password>"
 				);
 			
-			// SqlConnection is given a string in the OLE DB style built by MySqlDbString.
-			this.Connection = new SqlConnection(this.ConnectionString.ToString());
+			this.Connection = new OleDbConnection(this.ConnectionString.ToString());
 		}
 		
 		/// <summary>
@@ -42,7 +41,7 @@ namespace DralaLin.Data
 		public MySqlConnectionManager(MySqlDbString dbstring)
 		{
 			this.ConnectionString = dbstring;
-			this.Connection = new SqlConnection(this.ConnectionString.ToString());
+			this.Connection = new OleDbConnection(this.ConnectionString.ToString());
 		}
 
 		/// <summary>
@@ -152,7 +151,7 @@ namespace DralaLin.Data
 			this.Command.CommandTimeout = this.Timeout;
 			this.Command.CommandText = sql;
 			// The adapter uses the new command, which does not carry the current transaction.
-			SqlDataAdapter adapter = new SqlDataAdapter((SqlCommand)this.Command);
+			OleDbDataAdapter adapter = new OleDbDataAdapter((OleDbCommand)this.Command);
 			return adapter;
 		}
 		
@@ -177,7 +176,7 @@ namespace DralaLin.Data
 				val = System.DBNull.Value;
 			}
 			
-			this.Command.Parameters.Add(new SqlParameter(name, val));
+			this.Command.Parameters.Add(new OleDbParameter(name, val));
 		}
 		
 		/// <summary>
@@ -196,7 +195,7 @@ namespace DralaLin.Data
 				this.Command = this.Connection.CreateCommand();
 			}
 			
-			SqlParameter op = new SqlParameter(name, type);
+			OleDbParameter op = new OleDbParameter(name, type);
 			// Marked as ReturnValue, not Output, so it receives the procedure's return code.
 			op.Direction = ParameterDirection.ReturnValue;
 			this.Command.Parameters.Add(op);
@@ -225,7 +224,7 @@ namespace DralaLin.Data
 			// The table name is concatenated into the SQL without quoting.
 			string sql = "select * from " + table;
 			IDataAdapter adapter = this.GetAdapter(sql, this.Connection);
-			SqlDataAdapter sda = adapter as SqlDataAdapter;
+			OleDbDataAdapter sda = adapter as OleDbDataAdapter;
 			sda.FillSchema(dt, SchemaType.Source);
 			
 			return dt;

@@ -85,12 +85,11 @@ namespace DralaLin.Data
 			return Reader;
 		}
 
-		/// <summary>
-		/// Returns an empty table named after the argument; no schema is read for OLE DB.
-		/// </summary>
 		public override DataTable FillSchema(string table)
 		{
 			DataTable dt = new DataTable(table);
+			OleDbDataAdapter oda = this.GetAdapter("select * from " + table, Connection) as OleDbDataAdapter;
+			oda.FillSchema(dt, SchemaType.Source);
 			return dt;
 		}
 
