@@ -31,9 +31,7 @@ namespace DralaLin.Data
 
 		public override string ToString()
 		{
-			// Database is stored and compared but never written into the string, so two values
-			// differing only in Database produce the same connection string.
-			return string.Format("Driver={0}{1}{2}; Server={3}; Uid={4}; Pwd={5}","{",Driver,"}",Host,UserId,Password);
+			return string.Format("Driver={0}{1}{2}; Server={3}; Database={4}; Uid={5}; Pwd={6}","{",Driver,"}",Host,Database,UserId,Password);
 		}
 
 		public static implicit operator string(OdbcDbString s)

@@ -14,7 +14,7 @@ namespace DralaLin.Data.Tests
 			{ new MySqlDbString("h", "d", "u", "p"), new MySqlDbString("h", "d", "u", "p"), new MySqlDbString("h", "d", "u", "q"),
 				"Provider=MySQLProv; Data Source=d; Host=h; User ID=u; Password=p; Command Logging=false" },
 			{ new OdbcDbString("MariaDB Unicode", "h", "d", "u", "p"), new OdbcDbString("MariaDB Unicode", "h", "d", "u", "p"), new OdbcDbString("MariaDB Unicode", "g", "d", "u", "p"),
-				"Driver={MariaDB Unicode}; Server=h; Uid=u; Pwd=p" },
+				"Driver={MariaDB Unicode}; Server=h; Database=d; Uid=u; Pwd=p" },
 			{ new OleDbString("SQLOLEDB", "h", "d", "u", "p"), new OleDbString("SQLOLEDB", "h", "d", "u", "p"), new OleDbString("SQLOLEDB", "h", "d", "v", "p"),
 				"Provider=SQLOLEDB; Data Source=d; Host=h; User ID=u; Password=p;" },
 			{ new OraDbString("h", "u", "p"), new OraDbString("h", "u", "p"), new OraDbString("h", "u", "q"),

@@ -309,10 +309,12 @@ namespace DralaLin.Data
     /// This method should be used only to get Schema-based information.
     /// </summary>
     /// <param name="table">Name of the table in the database to retrieve information about.</param>
-    /// <returns>Empty DataTable object named after the table.</returns>
+    /// <returns>DataTable named after the table, with its columns and key and no rows.</returns>
     public override DataTable FillSchema(string table)
     {
       DataTable dt = new DataTable(table);
+      OdbcDataAdapter adapter = GetAdapter("select * from " + table, Connection) as OdbcDataAdapter;
+      adapter.FillSchema(dt, SchemaType.Source);
       return dt;
     }
     #endregion
