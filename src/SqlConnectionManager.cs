@@ -11,12 +11,9 @@ namespace DralaLin.Data
 	public class SqlConnectionManager : AbstractConnectionManager
 	{
 		#region Constructors...
-		/// <summary>
-		/// ConnectionString stays unset with this constructor, so Clone cannot rebuild the manager
-		/// from it.
-		/// </summary>
 		public SqlConnectionManager(string dbs)
 		{
+			ConnectionString = ConnectionStringUtility.ParseConnectionString(dbs);
 			Connection = new SqlConnection(dbs);
 		}
 

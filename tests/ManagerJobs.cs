@@ -26,6 +26,7 @@ namespace DralaLin.Data.Tests
 			IDataReader reader = m.ExecuteReader("select Name from " + table);
 			Assert.True(reader.Read());
 			Assert.Equal("one", reader.GetString(0));
+			reader.Close();
 
 			m.BeginTransaction();
 			m.ExecuteNonQuery("insert into " + table + " (Id, Name) values (2, 'two')");
