@@ -45,6 +45,7 @@ namespace DralaLin.Data
       string driver = null;
 
       string dbfile = null;
+      string datasource = null;
       string host = null;
       string database = null;
       string username = null;
@@ -57,9 +58,8 @@ namespace DralaLin.Data
       string[] tokens = dbs.Split(';');
       foreach (string param in tokens)
       {
-        // A value that itself contains '=' splits into more than two parts and is ignored, e.g.
-        // "pwd=a=b".
-        string[] pair = param.Split('=');
+        // Only the first '=' splits, so a value may hold '=', e.g. "pwd=a=b".
+        string[] pair = param.Split(new char[] { '=' }, 2);
         if (pair.Length == 2)
         {
           // Keys are matched case-insensitively; a repeated key overwrites the earlier value.
@@ -67,8 +67,10 @@ namespace DralaLin.Data
           {
             case "server":
             case "host":
-            case "data source":
               host = pair[1].Trim();
+              break;
+            case "data source":
+              datasource = pair[1].Trim();
               break;
             case "database":
             case "catalog":
@@ -92,8 +94,6 @@ namespace DralaLin.Data
               type = ConnectionType.OleDb;
               if (provider.ToLower().IndexOf("microsoft.jet.oledb.4.0") > -1)
               {
-                // For Access the file comes only from "dbq"; a path given as "Data Source" lands
-                // in host instead.
                 type = ConnectionType.Access;
                 break;
               }
@@ -116,6 +116,14 @@ namespace DralaLin.Data
           }
         }
       }
+      // Data Source is the file for Access, the database for MySQL and the other OLE DB
+      // providers, and the server otherwise.
+      if (type == ConnectionType.Access)
+        dbfile = dbfile ?? datasource;
+      else if (type == ConnectionType.MySQL || type == ConnectionType.OleDb)
+        database = database ?? datasource;
+      else
+        host = host ?? datasource;
       // With no provider, driver or dbq the result is a SQL Server string; Oracle is never
       // produced by this parser.
       switch(type)

@@ -38,8 +38,7 @@ namespace DralaLin.Data
 		}
 
 		/// <summary>
-		/// The trusted argument is ignored and Trusted is always set to true. The password is set
-		/// to empty so equality does not hit a null.
+		/// The password is set to empty so equality does not hit a null.
 		/// </summary>
 		public MsSqlDbString(string host, string db, string uid, bool trusted)
 		{
@@ -47,7 +46,7 @@ namespace DralaLin.Data
 			this.Database = db;
 			this.UserId = uid;
 			this.Password = "";
-			this.Trusted = true;
+			this.Trusted = trusted;
 			this.Timeout = 0;
 		}
 

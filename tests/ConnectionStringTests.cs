@@ -33,15 +33,33 @@ namespace DralaLin.Data.Tests
 			Assert.False(x.Equals(null));
 		}
 
-		[Theory]
-		[InlineData("Server=h; Database=d; Uid=u; Pwd=p;", typeof(MsSqlDbString))]
-		[InlineData("Provider=MySQLProv; Data Source=d; Host=h", typeof(MySqlDbString))]
-		[InlineData("Provider=Microsoft.Jet.OLEDB.4.0; Dbq=a.mdb", typeof(AccessDbString))]
-		[InlineData("Provider=SQLOLEDB; Data Source=d", typeof(OleDbString))]
-		[InlineData("Driver={MariaDB Unicode}; Server=h", typeof(OdbcDbString))]
-		public void ParserTellsTheKindsApart(string text, Type kind)
+		public static TheoryData<IDbString> Written => new TheoryData<IDbString>
 		{
-			Assert.IsType(kind, ConnectionStringUtility.ParseConnectionString(text));
+			new AccessDbString("a.mdb"),
+			new MsSqlDbString("h", "d", "u", "p"),
+			new MySqlDbString("h", "d", "u", "p"),
+			new OleDbString("SQLOLEDB", "h", "d", "u", "p"),
+			new OdbcDbString("MariaDB Unicode", "h", "d", "u", "p"),
+		};
+
+		[Theory, MemberData(nameof(Written))]
+		public void ParserGivesBackWhatAStringWrites(IDbString x)
+		{
+			Assert.Equal(x, ConnectionStringUtility.ParseConnectionString(x.ToString()));
+		}
+
+		[Fact]
+		public void ParserReadsOtherSpellings()
+		{
+			Assert.Equal(new AccessDbString("a.mdb"), ConnectionStringUtility.ParseConnectionString("Provider=Microsoft.Jet.OLEDB.4.0; Dbq=a.mdb"));
+			Assert.Equal(new MsSqlDbString("srv", "db", "u", "a=b"), ConnectionStringUtility.ParseConnectionString("Data Source=srv; Initial Catalog=db; User Id=u; Password=a=b;"));
+		}
+
+		[Fact]
+		public void TrustedIsTakenFromTheArgument()
+		{
+			Assert.Equal("Server=h; Database=d; Uid=u; Pwd=;", new MsSqlDbString("h", "d", "u", false).ToString());
+			Assert.Equal("Server=h; Database=d; Uid=u; Trusted_Connection=Yes;Connect Timeout=5;", new MsSqlDbString("h", "d", "u", true, 5).ToString());
 		}
 	}
 }

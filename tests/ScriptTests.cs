@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using DralaLin.Data.Script;
 using Xunit;
 
@@ -49,9 +50,22 @@ namespace DralaLin.Data.Tests
 			ds.Tables.Add(Table("B", "Id"));
 			SqlProcedureScriptor scriptor = new SqlProcedureScriptor(ds);
 			List<string> seen = new List<string>();
-			scriptor.OnProgress += (s, e) => seen.Add(e.Completed + "/" + e.Total);
+			scriptor.OnProgress += (s, e) => seen.Add("sql " + e.Completed + "/" + e.Total);
+			((AbstractDataScriptor)scriptor).OnProgress += (s, e) => seen.Add("abstract " + e.Completed + "/" + e.Total);
+			((IDataScriptor)scriptor).OnProgress += (s, e) => seen.Add("interface " + e.Completed + "/" + e.Total);
 			Script(scriptor);
-			Assert.Equal(new[] { "1/2", "2/2", "1/2", "2/2" }, seen);
+			foreach(string reference in new[] { "sql", "abstract", "interface" })
+			{
+				Assert.Equal(new[] { "1/2", "2/2", "1/2", "2/2" }, seen.Where(s => s.StartsWith(reference + " ")).Select(s => s.Substring(reference.Length + 1)));
+			}
+		}
+
+		[Fact]
+		public void UpdateFiltersOnEveryKeyColumn()
+		{
+			DataSet ds = new DataSet();
+			ds.Tables.Add(Table("Pair", "Id", "Name"));
+			Assert.Contains("\t\twhere Id = @Id and Name = @Name\n", Script(new SqlProcedureScriptor(ds)));
 		}
 
 		[Fact]

@@ -3,15 +3,15 @@ using System.IO;
 namespace DralaLin.Data.Script
 {
 	/// <summary>
-	/// Base for scriptors. Events raised in derived classes use their own backing delegates, not
-	/// this one.
+	/// Base for scriptors. A derived class that raises progress overrides OnProgress with its own
+	/// backing delegate.
 	/// </summary>
 	public abstract class AbstractDataScriptor : IDataScriptor
 	{
 		public abstract void Script(System.IO.TextWriter writer);
 		
 		private event ProgressHandler OnProgressEvent;
-		public event ProgressHandler OnProgress
+		public virtual event ProgressHandler OnProgress
 		{
 			add
 			{

@@ -10,10 +10,9 @@ namespace DralaLin.Data.Script
 		
 		private event ProgressHandler OnProgressEvent;
 		/// <summary>
-		/// Hides the base event. Handlers attached through an AbstractDataScriptor reference land
-		/// on the base delegate and never receive progress from this class.
+		/// Overrides the base event, so a handler attached through any reference receives progress.
 		/// </summary>
-		public new event ProgressHandler OnProgress
+		public override event ProgressHandler OnProgress
 		{
 			add
 			{
@@ -227,9 +226,7 @@ namespace DralaLin.Data.Script
 				}
 				writer.WriteLine();
 
-				// Only the first key column is used. For a composite key, the other parameters are
-				// declared but never used to filter.
-				writer.WriteLine("\t\twhere {0} = @{1}", dt.PrimaryKey[0].ColumnName, dt.PrimaryKey[0].ColumnName);
+				writer.WriteLine("\t\twhere {0}", string.Join(" and ", Array.ConvertAll(dt.PrimaryKey, pk => pk.ColumnName + " = @" + pk.ColumnName)));
 				// Gives the number of updated rows as a result set and as the return code.
 				writer.WriteLine("\tselect @@ROWCOUNT as Count");
 				writer.WriteLine("return @@ROWCOUNT");
