@@ -69,7 +69,6 @@ namespace DralaLin.Data.Tests
 
 		public static TheoryData<Func<MsSqlDbString, IConnectionManager>> Managers => new TheoryData<Func<MsSqlDbString, IConnectionManager>>
 		{
-			dbs => new SqlConnectionManager(dbs),
 			dbs => new SqlConnectionManager(dbs, 30),
 			dbs => new SqlConnectionManager(dbs.ToString()),
 		};
