@@ -296,7 +296,11 @@ namespace SqlServerStandIn
 				{
 					this.r.ReadBytes(5);
 				}
-				byte[] data = max == 0xFFFF ? this.Plp() : this.VarBytes();
+				if(max == 0xFFFF)
+				{
+					throw new NotSupportedException("The stand-in takes no (max) parameter.");
+				}
+				byte[] data = this.VarBytes();
 				if(data == null)
 				{
 					return DBNull.Value;
@@ -329,23 +333,6 @@ namespace SqlServerStandIn
 		{
 			ushort length = this.r.ReadUInt16();
 			return length == 0xFFFF ? null : this.r.ReadBytes(length);
-		}
-
-		/// <summary>
-		/// A (max) value: its total length, then chunks up to one of length zero.
-		/// </summary>
-		private byte[] Plp()
-		{
-			if(this.r.ReadUInt64() == ulong.MaxValue)
-			{
-				return null;
-			}
-			MemoryStream value = new MemoryStream();
-			for(uint chunk = this.r.ReadUInt32(); chunk > 0; chunk = this.r.ReadUInt32())
-			{
-				value.Write(this.r.ReadBytes((int)chunk));
-			}
-			return value.ToArray();
 		}
 	}
 }
