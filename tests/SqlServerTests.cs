@@ -149,6 +149,47 @@ namespace DralaLin.Data.Tests
 		}
 
 		[Fact]
+		public void LoginAgainFindsTheTablesOfTheDatabase()
+		{
+			MsSqlDbString dbs = this.server.NewDatabase();
+			using(IConnectionManager m = new SqlConnectionManager(dbs))
+			{
+				m.ExecuteNonQuery("create table Note (Id int primary key)");
+			}
+			SqlConnection.ClearAllPools();
+			using(IConnectionManager m = new SqlConnectionManager(dbs))
+			{
+				Assert.Equal("Note", Assert.Single(new SqlSchemaBuilder(m).BuildSchema().Tables.Cast<DataTable>()).TableName);
+			}
+		}
+
+		[Fact]
+		public void ValuesOfEachTypeGoInAndComeBackAndScriptAsTheirTypes()
+		{
+			using(IConnectionManager m = new SqlConnectionManager(this.server.NewDatabase()))
+			{
+				m.ExecuteNonQuery("create table Sale (Id int primary key, Price numeric(10,2), Fee money, Rate real, Code uniqueidentifier, Note text, Data image)");
+				DataTable dt = m.FillSchema("Sale");
+				Assert.Equal(new[] { typeof(decimal), typeof(decimal), typeof(float), typeof(Guid) }, new[] { "Price", "Fee", "Rate", "Code" }.Select(c => dt.Columns[c].DataType));
+				DataSet ds = new DataSet();
+				ds.Tables.Add(dt);
+				Assert.Contains("@Price numeric, \n@Fee numeric, \n@Rate real, \n@Code uniqueidentifier, \n@Note text", Script(ds));
+				object[] values = { 1, 12.50m, 3.2500m, 1.5f, Guid.NewGuid(), new string('x', 5000), Enumerable.Range(0, 9000).Select(i => (byte)i).ToArray() };
+				for(int i = 0; i < values.Length; i++)
+				{
+					m.AddParameter("@" + dt.Columns[i].ColumnName, values[i]);
+				}
+				m.ExecuteNonQuery("insert into Sale values (@Id, @Price, @Fee, @Rate, @Code, @Note, @Data)");
+				m.ResetCommand();
+				Assert.Equal(values, m.Fill("select * from Sale").Tables[0].Rows[0].ItemArray);
+				IDataReader reader = m.ExecuteReader("select Price from Sale");
+				Assert.True(reader.Read());
+				Assert.Equal("12.50", reader.GetValue(0).ToString());
+				reader.Close();
+			}
+		}
+
+		[Fact]
 		public void ConfigFileSqlEntriesGiveWorkingManagers()
 		{
 			MsSqlDbString dbs = this.server.NewDatabase();

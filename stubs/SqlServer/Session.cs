@@ -115,8 +115,9 @@ namespace SqlServerStandIn
 			}
 			this.db = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = Path.Combine(this.folder, database + ".db") }.ToString());
 			this.db.Open();
-			// SQL Server compares strings case-insensitively.
-			this.Run("create temp view information_schema_tables as select name collate nocase as table_name, " +
+			// SQL Server compares strings case-insensitively. A pooled SQLite connection keeps the view
+			// of an earlier login.
+			this.Run("create temp view if not exists information_schema_tables as select name collate nocase as table_name, " +
 				"'BASE TABLE' collate nocase as table_type from sqlite_master " +
 				"where type = 'table' and name not like 'sqlite%' and name <> 'sys_procedures'", null, null, 0);
 			answer.Login(database);

@@ -11,14 +11,17 @@ namespace SqlServerStandIn
 {
 	/// <summary>
 	/// A result column: its TDS type, its size (bytes of a fixed type, maximum bytes of a variable
-	/// one) and what browse mode tells of it.
+	/// one, 0xFFFF for a (max) one), precision and scale of a decimal, and what browse mode tells of it.
 	/// </summary>
 	internal class Column
 	{
-		public const byte IntN = 0x26, BitN = 0x68, FltN = 0x6D, DateTimN = 0x6F, NVarChar = 0xE7, VarBinary = 0xA5;
+		public const byte IntN = 0x26, BitN = 0x68, FltN = 0x6D, DateTimN = 0x6F, NVarChar = 0xE7, VarBinary = 0xA5, NumericN = 0x6C, GuidType = 0x24;
+		public const int Max = 0xFFFF;
 		public string Name;
 		public byte Type;
 		public int Size;
+		public byte Precision;
+		public byte Scale;
 		public bool Nullable = true;
 		public bool Identity;
 		public bool Key;
@@ -29,8 +32,9 @@ namespace SqlServerStandIn
 		/// </summary>
 		public void SetType(string declared, object sample)
 		{
-			Match m = Regex.Match(declared ?? "", @"^(\w+)\s*(?:\(\s*(\d+))?");
+			Match m = Regex.Match(declared ?? "", @"^(\w+)\s*(?:\(\s*(\d+)\s*(?:,\s*(\d+))?)?");
 			int length = m.Groups[2].Success ? int.Parse(m.Groups[2].Value) : 0;
+			this.Scale = m.Groups[3].Success ? byte.Parse(m.Groups[3].Value) : (byte)0;
 			string name = declared != null ? m.Groups[1].Value.ToLowerInvariant()
 				: sample is long ? "bigint" : sample is double ? "float" : sample is byte[] ? "varbinary" : "nvarchar";
 			switch(name)
@@ -40,9 +44,16 @@ namespace SqlServerStandIn
 				case "smallint": this.Type = IntN; this.Size = 2; break;
 				case "tinyint": this.Type = IntN; this.Size = 1; break;
 				case "bit": this.Type = BitN; this.Size = 1; break;
-				case "float": case "real": case "double": case "numeric": case "decimal": case "money": this.Type = FltN; this.Size = 8; break;
+				case "float": case "double": this.Type = FltN; this.Size = 8; break;
+				case "real": this.Type = FltN; this.Size = 4; break;
+				case "numeric": case "decimal": this.Type = NumericN; this.Size = 17; this.Precision = (byte)(length > 0 ? length : 18); break;
+				// The client reads money as a decimal of scale 4.
+				case "money": this.Type = NumericN; this.Size = 17; this.Precision = 19; this.Scale = 4; break;
+				case "uniqueidentifier": this.Type = GuidType; this.Size = 16; break;
 				case "datetime": case "smalldatetime": case "date": this.Type = DateTimN; this.Size = 8; break;
-				case "binary": case "varbinary": case "image": case "blob": this.Type = VarBinary; this.Size = length > 0 ? Math.Min(length, 8000) : 8000; break;
+				case "image": case "blob": this.Type = VarBinary; this.Size = Max; break;
+				case "binary": case "varbinary": this.Type = VarBinary; this.Size = length > 0 ? Math.Min(length, 8000) : 8000; break;
+				case "text": case "ntext": this.Type = NVarChar; this.Size = Max; break;
 				default: this.Type = NVarChar; this.Size = length > 0 ? Math.Min(length * 2, 8000) : 8000; break;
 			}
 		}
@@ -170,6 +181,10 @@ namespace SqlServerStandIn
 				{
 					this.w.Write((byte)c.Size);
 				}
+				if(c.Type == Column.NumericN)
+				{
+					this.Bytes(c.Precision, c.Scale);
+				}
 				if(c.Type == Column.NVarChar)
 				{
 					this.Bytes(Collation);
@@ -203,7 +218,7 @@ namespace SqlServerStandIn
 				bool variable = c.Type == Column.NVarChar || c.Type == Column.VarBinary;
 				if(v is DBNull)
 				{
-					this.Bytes(variable ? new byte[] { 0xFF, 0xFF } : new byte[] { 0 });
+					this.Bytes(c.Size == Column.Max ? BitConverter.GetBytes(ulong.MaxValue) : variable ? new byte[] { 0xFF, 0xFF } : new byte[] { 0 });
 					continue;
 				}
 				byte[] bytes;
@@ -217,7 +232,18 @@ namespace SqlServerStandIn
 						bytes = new byte[] { (byte)(Convert.ToBoolean(v, CultureInfo.InvariantCulture) ? 1 : 0) };
 						break;
 					case Column.FltN:
-						bytes = BitConverter.GetBytes(Convert.ToDouble(v, CultureInfo.InvariantCulture));
+						double f = Convert.ToDouble(v, CultureInfo.InvariantCulture);
+						bytes = c.Size == 4 ? BitConverter.GetBytes((float)f) : BitConverter.GetBytes(f);
+						break;
+					case Column.NumericN:
+						// The sign (1 = positive), then the value times ten to the scale in 16 bytes.
+						int[] bits = decimal.GetBits(Math.Round(Convert.ToDecimal(v, CultureInfo.InvariantCulture) * (decimal)Math.Pow(10, c.Scale)));
+						bytes = new byte[17];
+						bytes[0] = (byte)(bits[3] < 0 ? 0 : 1);
+						Buffer.BlockCopy(bits, 0, bytes, 1, 12);
+						break;
+					case Column.GuidType:
+						bytes = v as byte[] ?? System.Guid.Parse(Convert.ToString(v, CultureInfo.InvariantCulture)).ToByteArray();
 						break;
 					case Column.DateTimN:
 						DateTime d = Convert.ToDateTime(v, CultureInfo.InvariantCulture);
@@ -232,13 +258,26 @@ namespace SqlServerStandIn
 						bytes = v as byte[] ?? Encoding.UTF8.GetBytes(Convert.ToString(v, CultureInfo.InvariantCulture));
 						break;
 				}
+				if(c.Size == Column.Max)
+				{
+					// PLP: the total length, one chunk with its length, and a chunk of length zero.
+					this.w.Write((ulong)bytes.Length);
+					if(bytes.Length > 0)
+					{
+						this.w.Write(bytes.Length);
+						this.w.Write(bytes);
+					}
+					this.w.Write(0);
+					continue;
+				}
 				if(variable)
 				{
 					this.w.Write((ushort)bytes.Length);
 				}
-				else if(c.Nullable)
+				else if(c.Nullable || c.Type == Column.NumericN || c.Type == Column.GuidType)
 				{
-					// The client reads a column that is not nullable in its fixed-length type.
+					// The client reads a column that is not nullable in its fixed-length type, where
+					// there is one.
 					this.w.Write((byte)bytes.Length);
 				}
 				this.w.Write(bytes);
@@ -296,11 +335,7 @@ namespace SqlServerStandIn
 				{
 					this.r.ReadBytes(5);
 				}
-				if(max == 0xFFFF)
-				{
-					throw new NotSupportedException("The stand-in takes no (max) parameter.");
-				}
-				byte[] data = this.VarBytes();
+				byte[] data = max == 0xFFFF ? this.Plp() : this.VarBytes();
 				if(data == null)
 				{
 					return DBNull.Value;
@@ -308,6 +343,12 @@ namespace SqlServerStandIn
 				return type == Column.NVarChar ? (object)Encoding.Unicode.GetString(data) : data;
 			}
 			this.r.ReadByte();
+			byte scale = 0;
+			if(type == Column.NumericN)
+			{
+				this.r.ReadByte();
+				scale = this.r.ReadByte();
+			}
 			int length = this.r.ReadByte();
 			byte[] b = this.r.ReadBytes(length);
 			if(length == 0)
@@ -324,6 +365,13 @@ namespace SqlServerStandIn
 					return length == 4 ? BitConverter.ToSingle(b, 0) : BitConverter.ToDouble(b, 0);
 				case Column.DateTimN:
 					return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(b, 0)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(b, 4) / 0.3));
+				case Column.GuidType:
+					return new Guid(b);
+				case Column.NumericN:
+					// The sign (1 = positive), then the value times ten to the scale (up to 12 bytes here).
+					int[] bits = new int[3];
+					Buffer.BlockCopy(b, 1, bits, 0, Math.Min(length - 1, 12));
+					return new decimal(bits[0], bits[1], bits[2], b[0] == 0, scale);
 				default:
 					throw new NotSupportedException("The stand-in takes no parameter of type 0x" + type.ToString("X2") + ".");
 			}
@@ -333,6 +381,23 @@ namespace SqlServerStandIn
 		{
 			ushort length = this.r.ReadUInt16();
 			return length == 0xFFFF ? null : this.r.ReadBytes(length);
+		}
+
+		/// <summary>
+		/// A (max) value: its total length, then chunks up to one of length zero.
+		/// </summary>
+		private byte[] Plp()
+		{
+			if(this.r.ReadUInt64() == ulong.MaxValue)
+			{
+				return null;
+			}
+			MemoryStream value = new MemoryStream();
+			for(uint chunk = this.r.ReadUInt32(); chunk > 0; chunk = this.r.ReadUInt32())
+			{
+				value.Write(this.r.ReadBytes((int)chunk));
+			}
+			return value.ToArray();
 		}
 	}
 }
