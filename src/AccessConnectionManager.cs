@@ -88,7 +88,9 @@ namespace DralaLin.Data
 		/// </returns>
 		protected override IDataAdapter GetAdapter(string sql, IDbConnection dbcon)
 		{
-			return new OleDbDataAdapter(sql, (OleDbConnection)dbcon);
+			IDbDataAdapter adapter = new OleDbDataAdapter(sql, (OleDbConnection)dbcon);
+			adapter.SelectCommand.Transaction = this.Transaction;
+			return adapter;
 		}
 		
 		/// <summary>

@@ -150,7 +150,7 @@ namespace DralaLin.Data
 			this.ResetCommand();
 			this.Command.CommandTimeout = this.Timeout;
 			this.Command.CommandText = sql;
-			// The adapter uses the new command, which does not carry the current transaction.
+			this.Command.Transaction = this.Transaction;
 			OleDbDataAdapter adapter = new OleDbDataAdapter((OleDbCommand)this.Command);
 			return adapter;
 		}

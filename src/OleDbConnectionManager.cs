@@ -46,7 +46,9 @@ namespace DralaLin.Data
 
 		protected override IDataAdapter GetAdapter(string sql, IDbConnection dbcon)
 		{
-			return new OleDbDataAdapter(sql, (OleDbConnection)dbcon);
+			IDbDataAdapter adapter = new OleDbDataAdapter(sql, (OleDbConnection)dbcon);
+			adapter.SelectCommand.Transaction = Transaction;
+			return adapter;
 		}
 
 		public override void AddParameter(string name, object val)

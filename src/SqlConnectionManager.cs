@@ -67,6 +67,7 @@ namespace DralaLin.Data
 			this.ResetCommand();
 			Command.CommandTimeout = Timeout;
 			Command.CommandText = sql;
+			Command.Transaction = Transaction;
 			SqlDataAdapter sda = new SqlDataAdapter((System.Data.SqlClient.SqlCommand)Command);
 			return sda;
 		}

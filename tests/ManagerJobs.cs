@@ -33,6 +33,8 @@ namespace DralaLin.Data.Tests
 			m.Commit();
 			m.BeginTransaction();
 			m.ExecuteNonQuery("insert into " + table + " (Id, Name) values (3, 'three')");
+			Assert.Equal(3, m.Fill("select Id from " + table).Tables[0].Rows.Count);
+			Assert.Equal(2, m.FillSchema(table).Columns.Count);
 			m.Rollback();
 			Assert.Equal(1, m.ExecuteNonQuery("update " + table + " set Name = 'TWO' where Id = 2"));
 

@@ -302,6 +302,7 @@ namespace DralaLin.Data
       Command.CommandText = sql;
       Command.CommandType = type;
       Command.CommandTimeout = Timeout;
+      Command.Transaction = Transaction;
     }
 
     /// <summary>

@@ -29,6 +29,15 @@ namespace System.Data.OleDb
 		{
 			return new OleDbCommand { Connection = this, Transaction = this.Transaction };
 		}
+
+		/// <summary>
+		/// A command made through IDbConnection has no transaction, as in OLE DB; SQLite's own commit
+		/// and rollback use CreateCommand, which gives the pending one.
+		/// </summary>
+		protected override DbCommand CreateDbCommand()
+		{
+			return new OleDbCommand { Connection = this };
+		}
 	}
 
 	/// <summary>
@@ -103,7 +112,7 @@ namespace System.Data.OleDb
 		}
 
 		public OleDbDataAdapter(string selectCommandText, OleDbConnection selectConnection)
-			: this((OleDbCommand)selectConnection.CreateCommand())
+			: this((OleDbCommand)((IDbConnection)selectConnection).CreateCommand())
 		{
 			this.SelectCommand.CommandText = selectCommandText;
 		}
