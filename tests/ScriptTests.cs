@@ -38,7 +38,7 @@ namespace DralaLin.Data.Tests
 				"\tinsert into Person (Name, Born)\n\t values (@Name, @Born)\n\tselect @@IDENTITY as Id\nreturn @@IDENTITY\nGO\n\n\n" +
 				"create procedure spPersonUpd\n@Id int, \n@Name varchar (50), \n@Born datetime\nas\n" +
 				"\tupdate Person set\n\t\tName = @Name, \n\t\tBorn = @Born\n\t\twhere Id = @Id\n" +
-				"\tselect @@ROWCOUNT as Count\nreturn @@ROWCOUNT\nGO\n\n",
+				"\tdeclare @RowCount int = @@ROWCOUNT\n\tselect @RowCount as Count\nreturn @RowCount\nGO\n\n",
 				Script(new SqlProcedureScriptor(ds)));
 		}
 
@@ -69,6 +69,15 @@ namespace DralaLin.Data.Tests
 		}
 
 		[Fact]
+		public void StringOfUnsetLengthIsVarcharMax()
+		{
+			DataSet ds = new DataSet();
+			ds.Tables.Add(Table("Note", "Id"));
+			ds.Tables[0].Columns["Name"].MaxLength = -1;
+			Assert.Equal(2, Script(new SqlProcedureScriptor(ds)).Split("@Name varchar (max)").Length - 1);
+		}
+
+		[Fact]
 		public void ScriptorRefusesATableWithoutPrimaryKey()
 		{
 			DataSet ds = new DataSet();
@@ -85,6 +94,7 @@ namespace DralaLin.Data.Tests
 		[InlineData(typeof(DateTime), -1, "datetime")]
 		[InlineData(typeof(decimal), -1, "numeric")]
 		[InlineData(typeof(Guid), -1, "uniqueidentifier")]
+		[InlineData(typeof(byte[]), -1, "varbinary (max)")]
 		[InlineData(typeof(TimeSpan), -1, "binary")]
 		public void ConverterNamesTheSqlType(Type type, int length, string expected)
 		{

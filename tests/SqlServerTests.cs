@@ -120,11 +120,16 @@ namespace DralaLin.Data.Tests
 					m.ExecuteNonQuery("spPersonAdd", CommandType.StoredProcedure);
 				}
 				Assert.Equal(2, m.Returned("@Id"));
-				m.ResetCommand();
-				m.AddParameter("@Id", 1);
-				m.AddParameter("@Name", "Amy");
-				m.AddParameter("@Born", DBNull.Value);
-				m.ExecuteNonQuery("spPersonUpd", CommandType.StoredProcedure);
+				foreach((int id, int count) in new[] { (9, 0), (1, 1) })
+				{
+					m.ResetCommand();
+					m.AddParameter("@Id", id);
+					m.AddParameter("@Name", "Amy");
+					m.AddParameter("@Born", DBNull.Value);
+					m.AddOutputParameter("@Count", SqlDbType.Int);
+					m.ExecuteNonQuery("spPersonUpd", CommandType.StoredProcedure);
+					Assert.Equal(count, m.Returned("@Count"));
+				}
 				DataTable rows = m.Fill("select * from Person order by Id").Tables[0];
 				Assert.Equal(new[] { "Amy", "Bob" }, ManagerJobs.Names(rows));
 				Assert.Equal(DBNull.Value, rows.Rows[0]["Born"]);

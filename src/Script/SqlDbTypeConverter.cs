@@ -32,7 +32,7 @@ namespace DralaLin.Data.Script
 			}
 			else if(col.DataType == typeof(System.Byte[]))
 			{
-				return "binary";
+				return "varbinary (max)";
 			}
 			else if(col.DataType == typeof(bool))
 			{

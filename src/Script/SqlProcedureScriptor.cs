@@ -84,9 +84,9 @@ namespace DralaLin.Data.Script
 						type = SqlDbTypeConverter.GetDbDataType(dc);
 						if(type.Equals("varchar"))
 						{
-							// For example, MaxLength 50 gives "varchar (50)". A MaxLength of -1
-							// would give "varchar (-1)".
-							type += " (" + dc.MaxLength + ")";
+							// For example, MaxLength 50 gives "varchar (50)". A MaxLength of -1,
+							// length not set, gives "varchar (max)".
+							type += dc.MaxLength < 0 ? " (max)" : " (" + dc.MaxLength + ")";
 						}
 						writer.Write("@{0} {1}", dc.ColumnName, type);
 						add = false;
@@ -192,7 +192,7 @@ namespace DralaLin.Data.Script
 					type = SqlDbTypeConverter.GetDbDataType(dc);
 					if(type.Equals("varchar"))
 					{
-						type += " (" + dc.MaxLength + ")";
+						type += dc.MaxLength < 0 ? " (max)" : " (" + dc.MaxLength + ")";
 					}
 					writer.Write("@{0} {1}", dc.ColumnName, type);
 					add = false;
@@ -227,9 +227,11 @@ namespace DralaLin.Data.Script
 				writer.WriteLine();
 
 				writer.WriteLine("\t\twhere {0}", string.Join(" and ", Array.ConvertAll(dt.PrimaryKey, pk => pk.ColumnName + " = @" + pk.ColumnName)));
-				// Gives the number of updated rows as a result set and as the return code.
-				writer.WriteLine("\tselect @@ROWCOUNT as Count");
-				writer.WriteLine("return @@ROWCOUNT");
+				// Gives the number of updated rows as a result set and as the return code. The count
+				// is kept first, since the select sets @@ROWCOUNT to one.
+				writer.WriteLine("\tdeclare @RowCount int = @@ROWCOUNT");
+				writer.WriteLine("\tselect @RowCount as Count");
+				writer.WriteLine("return @RowCount");
 				writer.WriteLine("GO");
 				writer.WriteLine();
 				

@@ -172,7 +172,7 @@ namespace SqlServerStandIn
 		/// <summary>
 		/// RPC: sp_executesql (procedure id 10) runs its statement with the parameters that follow
 		/// the statement and its declarations; a named procedure runs its statements one by one,
-		/// and "return" ends it with a return status.
+		/// "declare @name type = value" sets a variable, and "return" ends it with a return status.
 		/// </summary>
 		private void Call(Request request, Tokens answer)
 		{
@@ -199,13 +199,19 @@ namespace SqlServerStandIn
 				{
 					throw new InvalidOperationException("Could not find stored procedure '" + name + "'.");
 				}
-				foreach(string statement in Regex.Split((string)body, @"(?im)^\s*(?=(?:select|insert|update|delete|return)\b)"))
+				foreach(string statement in Regex.Split((string)body, @"(?im)^\s*(?=(?:select|insert|update|delete|return|declare)\b)"))
 				{
 					Match ret = Regex.Match(statement, @"^\s*return\b(.*)$", Options);
 					if(ret.Success)
 					{
 						status = Convert.ToInt32(this.Command("select " + ret.Groups[1].Value, parameters).ExecuteScalar());
 						break;
+					}
+					Match declare = Regex.Match(statement, @"^\s*declare\s+(@\w+)\s+\w+\s*=(.*)$", Options);
+					if(declare.Success)
+					{
+						parameters.Add(new KeyValuePair<string, object>(declare.Groups[1].Value, this.Command("select " + declare.Groups[2].Value, parameters).ExecuteScalar()));
+						continue;
 					}
 					if(statement.Trim().Length > 0)
 					{
