@@ -298,13 +298,11 @@ namespace DralaLin.Data
 		/// </summary>
 		public virtual void Close()
 		{
-			// Disposes only when the connection was open. A connection that is already closed is
-			// left undisposed.
 			if(this.conn.State == ConnectionState.Open)
 			{
 				this.conn.Close();
-				this.conn.Dispose();
 			}
+			this.conn.Dispose();
 		}
 		
 		/// <summary>

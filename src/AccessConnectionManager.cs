@@ -133,7 +133,8 @@ namespace DralaLin.Data
 				this.Command = this.Connection.CreateCommand();
 			}
 			
-			OleDbParameter op = new OleDbParameter(name, type);
+			OleDbParameter op = new OleDbParameter(name, DBNull.Value);
+			op.DbType = new System.Data.SqlClient.SqlParameter(name, type).DbType;
 			// Marked as ReturnValue, not Output, so it receives the procedure's return code.
 			op.Direction = ParameterDirection.ReturnValue;
 			this.Command.Parameters.Add(op);

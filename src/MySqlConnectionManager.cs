@@ -195,7 +195,8 @@ namespace DralaLin.Data
 				this.Command = this.Connection.CreateCommand();
 			}
 			
-			OleDbParameter op = new OleDbParameter(name, type);
+			OleDbParameter op = new OleDbParameter(name, DBNull.Value);
+			op.DbType = new System.Data.SqlClient.SqlParameter(name, type).DbType;
 			// Marked as ReturnValue, not Output, so it receives the procedure's return code.
 			op.Direction = ParameterDirection.ReturnValue;
 			this.Command.Parameters.Add(op);
@@ -238,8 +239,7 @@ namespace DralaLin.Data
 		/// </returns>
 		public override object Clone()
 		{
-			// The clone copies the connection string but not Timeout, so it starts at zero.
-			return new MySqlConnectionManager((MySqlDbString)this.ConnectionString);
+			return new MySqlConnectionManager((MySqlDbString)this.ConnectionString, this.Timeout);
 		}
 	}
 	

@@ -63,8 +63,8 @@ namespace DralaLin.Data
 		public override void AddOutputParameter(string name, System.Data.SqlDbType type)
 		{
 			if (Command == null) Command = Connection.CreateCommand();
-			// The SqlDbType is passed as the parameter's value, not as its type.
-			OleDbParameter  param = new OleDbParameter(name,(object)type);
+			OleDbParameter  param = new OleDbParameter(name,DBNull.Value);
+			param.DbType = new System.Data.SqlClient.SqlParameter(name,type).DbType;
 			param.Direction = System.Data.ParameterDirection.ReturnValue;
 			Command.Parameters.Add(param);
 		}

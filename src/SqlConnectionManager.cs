@@ -111,7 +111,7 @@ namespace DralaLin.Data
 		public override object Clone()
 		{
 			// The cast throws unless ConnectionString holds an MsSqlDbString.
-			return new SqlConnectionManager((MsSqlDbString)ConnectionString);
+			return new SqlConnectionManager((MsSqlDbString)ConnectionString, Timeout);
 		}
 		#endregion
 	}

@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.IO;
 using Xunit;
 
@@ -26,6 +27,29 @@ namespace DralaLin.Data.Tests
 			using(IConnectionManager m = make(NewFile()))
 			{
 				ManagerJobs.Run(m, "Item", "?", "?");
+			}
+		}
+
+		class OutputManager : AccessConnectionManager
+		{
+			public OutputManager(string file) : base(file)
+			{
+			}
+
+			public IDataParameter Output(string name)
+			{
+				return (IDataParameter)this.Command.Parameters[name];
+			}
+		}
+
+		[Fact]
+		public void OutputParameterTakesItsTypeAndNoValue()
+		{
+			using(OutputManager m = new OutputManager(NewFile()))
+			{
+				m.AddOutputParameter("@Total", SqlDbType.BigInt);
+				Assert.Equal(DbType.Int64, m.Output("@Total").DbType);
+				Assert.Equal(DBNull.Value, m.Output("@Total").Value);
 			}
 		}
 

@@ -324,7 +324,7 @@ namespace DralaLin.Data
     public override object Clone()
     {
       // Builds a separate connection from the same string object.
-      return new OdbcConnectionManager(this.ConnectionString);
+      return new OdbcConnectionManager(this.ConnectionString, Timeout);
     }
 
     #endregion
