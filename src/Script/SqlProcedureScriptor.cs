@@ -54,30 +54,28 @@ namespace DralaLin.Data.Script
 		protected void ScriptAdd(TextWriter writer)
 		{
 			int count = 0;
-			bool add;
-			bool comma;
+			bool first;
+			bool key;
 			string type;
 			foreach(DataTable dt in this.data.Tables)
 			{
 				writer.WriteLine("create procedure sp" + dt.TableName + "Add");
 
-				add = true;
+				first = true;
 				foreach(DataColumn dc in dt.Columns)
 				{
-					// Here comma marks a primary key column to skip; it does not mean a separator
-					// is needed.
-					comma = false;
+					key = false;
 					foreach(DataColumn pk in dt.PrimaryKey)
 					{
 						if(dc.ColumnName.Equals(pk.ColumnName))
 						{
-							comma = true;
+							key = true;
 							break;
 						}
 					}
-					if(!comma)
+					if(!key)
 					{
-						if(!add)
+						if(!first)
 						{
 							writer.WriteLine(", ");
 						}
@@ -89,7 +87,7 @@ namespace DralaLin.Data.Script
 							type += dc.MaxLength < 0 ? " (max)" : " (" + dc.MaxLength + ")";
 						}
 						writer.Write("@{0} {1}", dc.ColumnName, type);
-						add = false;
+						first = false;
 					}
 				}
 				writer.WriteLine();
@@ -98,52 +96,52 @@ namespace DralaLin.Data.Script
 
 				writer.Write("\tinsert into ");
 				writer.Write(dt.TableName + " (");
-				add = true;
+				first = true;
 				foreach(DataColumn dc in dt.Columns)
 				{
-					comma = false;
+					key = false;
 					foreach(DataColumn pk in dt.PrimaryKey)
 					{
 						if(dc.ColumnName.Equals(pk.ColumnName))
 						{
-							comma = true;
+							key = true;
 							break;
 						}
 					}
-					if(!comma)
+					if(!key)
 					{
-						if(!add)
+						if(!first)
 						{
 							writer.Write(", ");
 						}
 						writer.Write(dc.ColumnName);
-						add = false;
+						first = false;
 					}
 				}
 				writer.Write(")");
 				writer.WriteLine();
 
 				writer.Write("\t values (");
-				add = true;
+				first = true;
 				foreach(DataColumn dc in dt.Columns)
 				{
-					comma = false;
+					key = false;
 					foreach(DataColumn pk in dt.PrimaryKey)
 					{
 						if(dc.ColumnName.Equals(pk.ColumnName))
 						{
-							comma = true;
+							key = true;
 							break;
 						}
 					}
-					if(!comma)
+					if(!key)
 					{
-						if(!add)
+						if(!first)
 						{
 							writer.Write(", ");
 						}
 						writer.Write("@" + dc.ColumnName);
-						add = false;
+						first = false;
 					}
 				}
 				writer.WriteLine(")");
@@ -166,9 +164,9 @@ namespace DralaLin.Data.Script
 		protected void ScriptUpd(TextWriter writer)
 		{
 			int count = 0;
-			bool add;
+			bool first;
 			string type;
-			bool comma;
+			bool key;
 			foreach(DataTable dt in this.data.Tables)
 			{
 				// Update needs a key for its where clause, so a table with no key fails the whole
@@ -180,12 +178,12 @@ namespace DralaLin.Data.Script
 				
 				writer.WriteLine("create procedure sp" + dt.TableName + "Upd");
 
-				add = true;
+				first = true;
 				// Every column, key columns included, becomes a parameter so the key can be
 				// matched in the where clause.
 				foreach(DataColumn dc in dt.Columns)
 				{
-					if(!add)
+					if(!first)
 					{
 						writer.WriteLine(", ");
 					}
@@ -195,33 +193,33 @@ namespace DralaLin.Data.Script
 						type += dc.MaxLength < 0 ? " (max)" : " (" + dc.MaxLength + ")";
 					}
 					writer.Write("@{0} {1}", dc.ColumnName, type);
-					add = false;
+					first = false;
 				}
 				writer.WriteLine();
 
 				writer.WriteLine("as");
 
 				writer.WriteLine("\tupdate {0} set", dt.TableName);
-				add = true;
+				first = true;
 				foreach(DataColumn dc in dt.Columns)
 				{
-					comma = false;
+					key = false;
 					foreach(DataColumn pk in dt.PrimaryKey)
 					{
 						if(dc.ColumnName.Equals(pk.ColumnName))
 						{
-							comma = true;
+							key = true;
 							break;
 						}
 					}
-					if(!comma)
+					if(!key)
 					{
-						if(!add)
+						if(!first)
 						{
 							writer.WriteLine(", ");
 						}
 						writer.Write("\t\t{0} = @{1}", dc.ColumnName, dc.ColumnName);
-						add = false;
+						first = false;
 					}
 				}
 				writer.WriteLine();
