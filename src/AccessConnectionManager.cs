@@ -65,13 +65,9 @@ namespace DralaLin.Data
 				this.Command.Transaction = this.Transaction;
 			}
 			
-			int rowsaffected = 0;
-
 			this.Command.CommandText = sql;
 			this.Command.CommandType = type;
-			rowsaffected = this.Command.ExecuteNonQuery();
-			
-			return rowsaffected;
+			return this.Command.ExecuteNonQuery();
 		}
 		
 		/// <summary>
@@ -196,8 +192,7 @@ namespace DralaLin.Data
 			DataTable dt = new DataTable(table);
 			// The table name is concatenated into the SQL without quoting.
 			string sql = "select * from " + table;
-			IDataAdapter adapter = this.GetAdapter(sql, this.Connection);
-			OleDbDataAdapter oda = adapter as OleDbDataAdapter;
+			OleDbDataAdapter oda = this.GetAdapter(sql, this.Connection) as OleDbDataAdapter;
 			// The "as" cast always succeeds here, because GetAdapter returns an OleDbDataAdapter.
 			oda.FillSchema(dt, SchemaType.Source);
 			

@@ -85,16 +85,12 @@ namespace DralaLin.Data
 				this.Command.Transaction = this.Transaction;
 			}
 			
-			int rowsaffected = 0;
-
 			this.Command.CommandText = sql;
 			this.Command.CommandType = type;
 			// Timeout is zero unless the two-argument constructor set it. On a command, zero means
 			// wait indefinitely.
 			this.Command.CommandTimeout = this.Timeout;
-			rowsaffected = this.Command.ExecuteNonQuery();
-			
-			return rowsaffected;
+			return this.Command.ExecuteNonQuery();
 		}
 		
 		/// <summary>
@@ -151,8 +147,7 @@ namespace DralaLin.Data
 			this.Command.CommandTimeout = this.Timeout;
 			this.Command.CommandText = sql;
 			this.Command.Transaction = this.Transaction;
-			OleDbDataAdapter adapter = new OleDbDataAdapter((OleDbCommand)this.Command);
-			return adapter;
+			return new OleDbDataAdapter((OleDbCommand)this.Command);
 		}
 		
 		/// <summary>
@@ -224,9 +219,8 @@ namespace DralaLin.Data
 			DataTable dt = new DataTable(table);
 			// The table name is concatenated into the SQL without quoting.
 			string sql = "select * from " + table;
-			IDataAdapter adapter = this.GetAdapter(sql, this.Connection);
-			OleDbDataAdapter sda = adapter as OleDbDataAdapter;
-			sda.FillSchema(dt, SchemaType.Source);
+			OleDbDataAdapter oda = this.GetAdapter(sql, this.Connection) as OleDbDataAdapter;
+			oda.FillSchema(dt, SchemaType.Source);
 			
 			return dt;
 		}
@@ -266,11 +260,8 @@ namespace DralaLin.Data
 		{
 			// For example, database "shop" on "db1" gives "Provider=MySQLProv; Data Source=shop;
 			// Host=db1; ..." with the user and password filled in.
-			string ConnectionString =
-				String.Format(@"Provider=MySQLProv; Data Source={0}; Host={1}; User ID={2}; Password={3}; Command Logging=false",
-					this.Database, this.Host, this.UserId, this.Password);
-			
-			return ConnectionString;
+			return String.Format(@"Provider=MySQLProv; Data Source={0}; Host={1}; User ID={2}; Password={3}; Command Logging=false",
+				this.Database, this.Host, this.UserId, this.Password);
 		}
 
 		public static implicit operator string(MySqlDbString s) 

@@ -37,11 +37,9 @@ namespace DralaLin.Data
 			if (Command == null) Command = Connection.CreateCommand();
 			// Joins the shared command to the current transaction so the statement runs inside it.
 			if (Transaction != null) Command.Transaction = Transaction;
-			int res = 0;
 			Command.CommandText = sql;
 			Command.CommandType = type;
-			res = Command.ExecuteNonQuery();
-			return res;
+			return Command.ExecuteNonQuery();
 		}
 
 		protected override IDataAdapter GetAdapter(string sql, IDbConnection dbcon)

@@ -37,14 +37,12 @@ namespace DralaLin.Data
 			this.CheckConnection();
 			if (Command == null) Command = Connection.CreateCommand();
 			if (Transaction != null) Command.Transaction = Transaction;
-			int res = 0;
 			Command.CommandText = sql;
 			Command.CommandType = type;
 			// Timeout is reapplied on each call because the command object is reused between
 			// calls.
 			Command.CommandTimeout = Timeout;
-			res = Command.ExecuteNonQuery();
-			return res;
+			return Command.ExecuteNonQuery();
 		}
 
 		public override IDataReader ExecuteReader(string sql, CommandType type)
@@ -68,8 +66,7 @@ namespace DralaLin.Data
 			Command.CommandTimeout = Timeout;
 			Command.CommandText = sql;
 			Command.Transaction = Transaction;
-			SqlDataAdapter sda = new SqlDataAdapter((System.Data.SqlClient.SqlCommand)Command);
-			return sda;
+			return new SqlDataAdapter((SqlCommand)Command);
 		}
 		public override void AddParameter(string name, object val)
 		{
@@ -100,8 +97,7 @@ namespace DralaLin.Data
 		{
 			DataTable dt = new DataTable(table);
 			string sqlSchema = "select * from "+table;
-			this.GetAdapter(sqlSchema,Connection);
-			System.Data.SqlClient.SqlDataAdapter sda = this.GetAdapter(sqlSchema,Connection) as System.Data.SqlClient.SqlDataAdapter;
+			SqlDataAdapter sda = this.GetAdapter(sqlSchema,Connection) as SqlDataAdapter;
 			// SchemaType.Source keeps the column names and types exactly as the database reports
 			// them.
 			sda.FillSchema(dt,System.Data.SchemaType.Source);

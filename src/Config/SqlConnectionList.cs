@@ -225,15 +225,13 @@ namespace DralaLin.Data
       // Replaces this manager's Connection with the caller's before the command is rebuilt on it.
       Connection = dbcon;
       ResetCommand(sql);
-      OdbcDataAdapter adapter = new OdbcDataAdapter((OdbcCommand)Command);
-      return(adapter);
+      return new OdbcDataAdapter((OdbcCommand)Command);
     }
 
     protected IDataAdapter GetAdapter(string sql, CommandType type)
     {
       ResetCommand(sql, type);
-      OdbcDataAdapter adapter = new OdbcDataAdapter((OdbcCommand)Command);
-      return(adapter);
+      return new OdbcDataAdapter((OdbcCommand)Command);
     }
 
     protected internal IDbDataParameter GetParameter(string name, object val)
