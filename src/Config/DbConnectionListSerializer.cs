@@ -52,36 +52,36 @@ namespace DralaLin.Data.Config
 		{
 			// The reader is closed afterwards, so a TextReader passed in cannot be reused by the
 			// caller.
-			DbConnectionList loggerconfig = (DbConnectionList)s.Deserialize(reader);
+			DbConnectionList config = (DbConnectionList)s.Deserialize(reader);
 
 			reader.Close();
-			return loggerconfig;
+			return config;
 		}
 
 		/// <summary>
 		/// Converts the DbConnectionList into an XmlDocument.
 		/// </summary>
-		/// <param name="loggerconfig">DbConnectionList.</param>
+		/// <param name="config">DbConnectionList.</param>
 		/// <returns>XmlDocument representation.</returns>
-		public XmlDocument Serialize(DbConnectionList loggerconfig)
+		public XmlDocument Serialize(DbConnectionList config)
 		{
-			return Load(BasicSerializer(loggerconfig));
+			return Load(BasicSerializer(config));
 		}
 
-    private string BasicSerializer(DbConnectionList loggerconfig)
+    private string BasicSerializer(DbConnectionList config)
     {
-      TextWriter writer = TextSerializer(loggerconfig);
+      TextWriter writer = TextSerializer(config);
       string str = writer.ToString();
       writer.Close();
       return str;
     }
 
-    private TextWriter TextSerializer(DbConnectionList loggerconfig)
+    private TextWriter TextSerializer(DbConnectionList config)
 		{
 			TextWriter writer = new StringWriter();
 			// A fresh serializer is created for every write.
 			s = new XmlSerializer(type);
-			s.Serialize(writer,loggerconfig);
+			s.Serialize(writer,config);
 			writer.Flush();
 			return writer;
 		}

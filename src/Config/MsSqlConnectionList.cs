@@ -18,7 +18,7 @@ namespace DralaLin.Data.Config
 		/// <summary>
 		/// A list of connections
 		/// </summary>
-		private ArrayList conmen;
+		private ArrayList namedconnections;
 		
 		/// <summary>
 		/// Initializes a new instance of the MsSqlConnectionList class.
@@ -56,7 +56,7 @@ namespace DralaLin.Data.Config
 		{
 			// Returns the first entry with this name. Names are compared case-sensitively, and a
 			// later duplicate name is never reached.
-			foreach(NamedConnection nc in this.conmen)
+			foreach(NamedConnection nc in this.namedconnections)
 			{
 				if(nc.Name.Equals(name) && nc.DatabaseString is MsSqlDbString)
 				{
@@ -80,7 +80,7 @@ namespace DralaLin.Data.Config
 		{
 			// Each call builds a new manager with its own connection, so the caller owns it and
 			// should dispose of it.
-			foreach(NamedConnection nc in this.conmen)
+			foreach(NamedConnection nc in this.namedconnections)
 			{
 				if(nc.Name.Equals(name) && nc.DatabaseString is MsSqlDbString)
 				{
@@ -117,11 +117,9 @@ namespace DralaLin.Data.Config
 		private void LoadList(string xml)
 		{
 			DbConnectionListSerializer serializer = new DbConnectionListSerializer();
-			// The "as" cast gives null if the root is not a DbConnectionList, and the lines that
-			// follow would then fail.
-			this.config = serializer.Deserialize(xml) as DbConnectionList;
+			this.config = serializer.Deserialize(xml);
 			
-			this.conmen = new ArrayList();
+			this.namedconnections = new ArrayList();
 			for(int i = 0; i < this.config.NamedConnections.DbConnections.Length; ++i)
 			{
 				DbConnection dbc = this.config.NamedConnections.DbConnections[i];
@@ -158,7 +156,7 @@ namespace DralaLin.Data.Config
 						}
 						
 						NamedConnection nc = new NamedConnection(dbc.Name, mssqldbstring);
-						this.conmen.Add(nc);
+						this.namedconnections.Add(nc);
 					}
 				}
 			}

@@ -19,7 +19,7 @@ namespace DralaLin.Data.Config
     /// NamedConnection entries built by LoadList; a named connection whose ConnectionInfo was not
     /// found has no entry here.
     /// </summary>
-    private ArrayList conmen;
+    private ArrayList namedconnections;
     #endregion
 
     #region Constructors
@@ -43,7 +43,7 @@ namespace DralaLin.Data.Config
     {
       // Linear search with case-sensitive Equals; the first entry with the name wins. An unknown
       // or null name gives null rather than an exception.
-      foreach (NamedConnection nc in conmen)
+      foreach (NamedConnection nc in namedconnections)
       {
         if (nc.Name.Equals(name))
         {
@@ -68,7 +68,7 @@ namespace DralaLin.Data.Config
 
     public IConnectionManager GetConnection(string name)
     {
-      foreach (NamedConnection nc in conmen)
+      foreach (NamedConnection nc in namedconnections)
       {
         // Each call builds a new manager around the same stored string object.
         if (nc.Name.Equals(name))
@@ -116,16 +116,16 @@ namespace DralaLin.Data.Config
     {
       DbConnectionListSerializer ds = new DbConnectionListSerializer();
       config = ds.Deserialize(xml);
-      conmen = new ArrayList();
+      namedconnections = new ArrayList();
       // Each named connection points at a ConnectionInfo by name. The first ConnectionInfo with
       // that name is used, and the match is case-sensitive.
       for(int i=0; i < config.NamedConnections.DbConnections.Length; i++)
       {
-        DbConnection nc = config.NamedConnections.DbConnections[i];
+        DbConnection dbc = config.NamedConnections.DbConnections[i];
         ConnectionInfo chosen = null;
         foreach(ConnectionInfo ci in config.Connections.ConnectionInfos)
         {
-          if (ci.Name.Equals(nc.ConnectionName))
+          if (ci.Name.Equals(dbc.ConnectionName))
           {
             chosen = ci;
             break;
@@ -163,8 +163,8 @@ namespace DralaLin.Data.Config
             connectionstring = new OdbcDbString(chosen.Driver,chosen.Host,chosen.Database, chosen.UserId.Text, chosen.Password);
             break;
         }
-        NamedConnection c = new NamedConnection(nc.Name, connectionstring);
-        conmen.Add(c);
+        NamedConnection c = new NamedConnection(dbc.Name, connectionstring);
+        namedconnections.Add(c);
       }
     }
     #endregion
