@@ -30,7 +30,7 @@ namespace DralaLin.Data.Script
 			{
 				return "bigint";
 			}
-			else if(col.DataType == typeof(System.Byte[]))
+			else if(col.DataType == typeof(byte[]))
 			{
 				return "varbinary (max)";
 			}

@@ -150,7 +150,7 @@ namespace DralaLin.Data.Script
 		
 		public void AddRange(StatementField[] value)
 		{
-			for (int i = 0; (i < value.Length); i = (i + 1))
+			for (int i = 0; i < value.Length; i++)
 			{
 				this.Add(value[i]);
 			}
@@ -158,7 +158,7 @@ namespace DralaLin.Data.Script
 		
 		public void AddRange(StatementFields value)
 		{
-			for (int i = 0; (i < value.Count); i = (i + 1))
+			for (int i = 0; i < value.Count; i++)
 			{
 				this.Add(value[i]);
 			}
